@@ -501,8 +501,11 @@ namespace FolderColorPicker
 		private void InputHex_OnTextChanged(object sender, TextChangedEventArgs e)
 		{
 			// Six characters form a complete RRGGBB hex value, so focus moves to the add button.
-			if(hexInput.Text.Length == 6)
+			if(hexInput.Text.Length == 6 && int.TryParse(hexInput.Text, System.Globalization.NumberStyles.AllowHexSpecifier, null, out int rgb))
+			{
+				colorPicker.SelectedColor = Color.FromArgb(255, Color.FromArgb(rgb));
 				Keyboard.Focus(addColorButton);
+			}
 		}
 	}
 }
