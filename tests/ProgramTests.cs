@@ -76,6 +76,11 @@ namespace Tests
             // The brightness weights sum to 0.99, so grey 100 has a brightness of 0.388.
             Assert.Equal(Color.FromArgb(77, 38, 19).ToArgb(), tinted.GetPixel(0, 0).ToArgb());
             Assert.Equal(Color.FromArgb(100, 100, 100).ToArgb(), source.GetPixel(0, 0).ToArgb());
+
+            // A 24-bit row of one pixel is padded to four bytes.
+            var padded = new Bitmap(1, 2, PixelFormat.Format24bppRgb);
+            padded.SetPixel(0, 1, Color.FromArgb(100, 100, 100));
+            Assert.Equal(Color.FromArgb(77, 38, 19).ToArgb(), ImageEffects.TintBitmap(padded, Color.FromArgb(200, 100, 50)).GetPixel(0, 1).ToArgb());
         }
 
         [Fact]

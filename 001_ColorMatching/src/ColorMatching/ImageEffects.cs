@@ -36,6 +36,7 @@ namespace ColorMatching
           {
           }
         }
+        bitmap.Dispose();
       }
       return iconSingle;
     }
@@ -68,6 +69,10 @@ namespace ColorMatching
           if (bytesPerPixel == 3 || bytesPerPixel == 4)
             ImageEffects.TintPixel(ref destination[index + 2], ref destination[index + 1], ref destination[index], color);
           index += bytesPerPixel;
+          // The padding after a row's last pixel is skipped, so the next row starts at a multiple
+          // of Stride.
+          if (index % bitmapdata.Stride > (clone.Width - 1) * bytesPerPixel)
+            index += bitmapdata.Stride - index % bitmapdata.Stride;
         }
         System.Runtime.InteropServices.Marshal.Copy(destination, 0, scan0, num);
       }
