@@ -60,9 +60,11 @@ namespace Tests
             string path = WorkDirHelper.GetFullPath(KittieHelper.UpdateFileName);
             File.Delete(path);
             Assert.Equal(new Version(0, 0, 0), KittieHelper.GetKittieVersion());
-            File.WriteAllText(path, "1.2.3");
+            File.WriteAllText(path, "");
             try
             {
+                Assert.Null(KittieHelper.GetKittieVersion());
+                File.WriteAllText(path, "1.2.3");
                 Assert.Equal(new Version(1, 2, 3), KittieHelper.GetKittieVersion());
             }
             finally

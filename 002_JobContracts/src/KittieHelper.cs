@@ -26,6 +26,7 @@ namespace JobContracts
                 {
                     var dratedexKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, @"SOFTWARE", true);
                     var newDratedexKey = RegistryHelper.SafeCreateSubKey(dratedexKey, @"Dratedex\K\");
+                    dratedexKey?.Close();
                     if (newDratedexKey != null)
                     {
                         regKey = newDratedexKey;
@@ -58,6 +59,7 @@ namespace JobContracts
                         RegistryHelper.SafeSetValue(regKey, "VendorId", venodrId);
                     }
 
+                    regKey.Close();
                     return new Common.Core.Types.Tuples.Tuple<string, string>(guid, venodrId);
                 }
 
@@ -85,7 +87,7 @@ namespace JobContracts
                 {
                     var bytes = new byte[108];
                     int readed = file.Read(bytes, 0, bytes.Length);
-                    var strVersion = Encoding.UTF8.GetString(bytes);
+                    var strVersion = Encoding.UTF8.GetString(bytes, 0, readed);
                     if (string.IsNullOrEmpty(strVersion))
                     {
                         return null;
