@@ -73,7 +73,7 @@ namespace FolderColorPicker
 			// Version 6.1 and later; Vista (6.0) and XP (5.x) keep the default window icon.
 			if (Environment.OSVersion.Version.Major > 5)
 			{
-				if (Environment.OSVersion.Version.Minor > 0)
+				if (Environment.OSVersion.Version.Major > 6 || Environment.OSVersion.Version.Minor > 0)
 				{
 					Icon = BitmapFrame.Create(new Uri("pack://application:,,,/folder-colorizer.ico", UriKind.RelativeOrAbsolute));
 					if (Application.Current.MainWindow != null)
@@ -159,8 +159,9 @@ namespace FolderColorPicker
 
 		private void ParseDefaultDirIconConfig()
 		{
-			// When there is no desktop.ini, _iniIconPath keeps whatever value it had from the
-			// previous folder.
+			// The previous folder's path is cleared, so a folder without a readable icon line has
+			// none.
+			_iniIconPath = String.Empty;
 			if (!File.Exists(_folderPath + "\\desktop.ini")) return; // Stop if desktop.ini doesn't exist
 			try
 			{
@@ -177,12 +178,15 @@ namespace FolderColorPicker
 				if (iconResSectLoc >= 0)
 				{
 					int equalCharLoc = rawConfig.ToLower().IndexOf("=", iconResSectLoc);
-					int iconSectPosEnd = rawConfig.ToLower().IndexOf("ico", equalCharLoc);
+					int lineEnd = rawConfig.IndexOf('\n', equalCharLoc);
+					// The last "ico" of the line is the extension, so a folder such as "Icons" on the
+					// path does not cut it short.
+					int iconSectPosEnd = rawConfig.ToLower().LastIndexOf("ico", lineEnd < 0 ? rawConfig.Length - 1 : lineEnd);
 					// Length is measured from just past '=' through the two characters after
 					// "ico", so the text runs to the end of the extension. For
 					// "IconResource=a.ico" the '=' is at 12 and "ico" at 15, giving 15-12+2 = 5
-					// chars, "a.ico". If no "ico" follows, IndexOf returns -1, the length goes
-					// negative and the exception is swallowed, leaving _iniIconPath unchanged.
+					// chars, "a.ico". If no "ico" follows '=' on that line, the length goes
+					// negative and the exception is swallowed, leaving _iniIconPath empty.
 					string dictIconPath = rawConfig.Substring(equalCharLoc + 1, iconSectPosEnd - equalCharLoc + 2);
 					_iniIconPath = dictIconPath;
 				}
@@ -211,15 +215,14 @@ namespace FolderColorPicker
 				{
 					_iconFolderSerialized = FolderIconService.LoadIcon(_iconKey.Value.Name, _iconKey.Value.Version);
 				}
-				catch { } // Ignore IO exception for this call
+				catch { _iconFolderSerialized = null; } // A folder whose icon cannot be read is not coloured
 
-				// This field is not cleared between folders. If loading fails here, the previous
-				// folder's icon is used.
 				if (_iconFolderSerialized != null)
 				{
-					// Returns null when the icon has no 256-pixel frame, and then the next line
-					// throws.
+					// Returns null when the icon has no 256-pixel frame, and the preview then stays
+					// as it was.
 					IconFrame iconFolder = GetSmallIconFromLargestItems(_iconFolderSerialized);
+					if (iconFolder == null) return;
 					_originalBitmap = iconFolder.Icon.ToBitmap();
 					ConvertTo32bppBitmap(_originalBitmap);
 					colorsPanel.OriginalFolderIconBitmap = ConvertTo24bppBitmap(_originalBitmap, 64, 64);
@@ -235,13 +238,13 @@ namespace FolderColorPicker
 				if (App.HasColor)
 				{
 					IconFile icon = _iconFolderSerialized;
-					if (App.Color != Color.Transparent)
+					if (App.Color != Color.Transparent && icon != null)
 					{
 						// chose color
 						icon = GetFolderIconResourceByColor(_iconFolderSerialized, App.Color);
 						FolderIconService.SetFolderIcon(_folderPath, icon, _iconKey.Value);
 					}
-					else
+					else if (App.Color == Color.Transparent)
 					{
 						// reset/cancel
 						if (_hasCustomIcon)
@@ -281,6 +284,7 @@ namespace FolderColorPicker
 							_twForm.Show();
 						}
 					}
+					_closeAppOnce = true;
 					_closeAppTimer = new Timer()
 					{
 						Interval = 1200,
@@ -304,7 +308,8 @@ namespace FolderColorPicker
 				string iconPath = System.IO.Path.GetFullPath(directoryName + System.IO.Path.DirectorySeparatorChar + _iniIconPath);
 				// baseDir ends with a separator so that a sibling folder such as "C:\ab" does not
 				// pass a prefix check against "C:\a".
-				if (!iconPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) return;
+				// The restored icon itself is kept when the folder had never been coloured.
+				if (!iconPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase) || iconPath.Equals(System.IO.Path.GetFullPath(_iconKey.Value.Name), StringComparison.OrdinalIgnoreCase)) return;
 				File.Delete(iconPath);
 			}
 			catch { } // Ignore and go on, as the app is closing
@@ -350,9 +355,9 @@ namespace FolderColorPicker
 
 		private void OnClose()
 		{
-			// The shell notification is sent only on the first call. OnClose can be reached from
-			// both the tweet form's Closing event and the timer, and the timer runs on a
-			// thread-pool thread.
+			// The shell notification is sent only on the first call after each colouring. OnClose
+			// can be reached from both the tweet form's Closing event and the timer, and the timer
+			// runs on a thread-pool thread.
 			if (_closeAppOnce)
 			{
 				const uint shcneAssocChanged = 0x08000000;
