@@ -39,13 +39,13 @@ namespace FolderColorPicker
 
 		private string _folderPath;
 		private string _iniIconPath = String.Empty;
-		private IconFile _iconFolderSerialized;
+		private IconFile _folderIcon;
 		private CacheKey? _iconKey;
 		private bool _hasCustomIcon;
 		private bool _isAppLoaded;
 		private bool _closeAppOnce = true;
 		private Bitmap _originalBitmap = null;
-		private System.Diagnostics.FileVersionInfo _appData;
+		private System.Diagnostics.FileVersionInfo _appInfo;
 		private IColorStore _colorStore;
 		private ImageSource _appIconSource;
 		private Timer _closeAppTimer;
@@ -68,7 +68,7 @@ namespace FolderColorPicker
 			InitializeComponent();
 			DataContext = this;
 			Loaded += MainWindow_Loaded;
-			colorsPanel.ColorizingInvoked += MyColorControl_ColorizingInvoked;
+			colorsPanel.ColorizingInvoked += ColorsPanel_ColorizingInvoked;
 
 			// Version 6.1 and later; Vista (6.0) and XP (5.x) keep the default window icon.
 			if (Environment.OSVersion.Version.Major > 5)
@@ -83,7 +83,7 @@ namespace FolderColorPicker
 				}
 			}
 
-			BindingExpressionBase beb = BindingOperations.SetBinding(colorNameInput, TextBox.TextProperty,
+			BindingOperations.SetBinding(colorNameInput, TextBox.TextProperty,
 				new Binding { Source = colorPicker, Path = new PropertyPath("SelectedColor"), Converter = (IValueConverter)colorNameInput.FindResource("ColorToColorNameConverter"), Mode = BindingMode.OneWay });
 			
 			AddDefaultColors();
@@ -119,10 +119,10 @@ namespace FolderColorPicker
 			// Finds the desktop's list view under Progman and SHELLDLL_DefView; if any step fails
 			// the handle is zero and the posted messages go nowhere.
 			IntPtr desktopListView = FindWindowEx(FindWindowEx(FindWindow("Progman", "Program Manager"), IntPtr.Zero, "SHELLDLL_DefView", null), IntPtr.Zero, "SysListView32", null);
-			int keyDownResult = PostMessage(desktopListView, wmKeyDown, new IntPtr(vkF5), IntPtr.Zero);
+			PostMessage(desktopListView, wmKeyDown, new IntPtr(vkF5), IntPtr.Zero);
 			// This lParam sets the high bit, which marks the message as a key release, so the
 			// desktop gets a full F5 press and refreshes its icons.
-			int keyUpResult = PostMessage(desktopListView, wmKeyUp, new IntPtr(vkF5), new IntPtr(int.MinValue));
+			PostMessage(desktopListView, wmKeyUp, new IntPtr(vkF5), new IntPtr(int.MinValue));
 		}
 
 		protected void OnPropertyChanged(string propertyName)
@@ -136,7 +136,7 @@ namespace FolderColorPicker
 
 		private void MainWindow_Loaded(object sender, RoutedEventArgs e)
 		{
-			_appData = ((App) Application.Current).AppInfo;
+			_appInfo = ((App) Application.Current).AppInfo;
 			_colorStore = new ColorStore();
 
 			var colorCount = colorsPanel.AssociatedColorsCollection.Count;
@@ -187,8 +187,7 @@ namespace FolderColorPicker
 					// "IconResource=a.ico" the '=' is at 12 and "ico" at 15, giving 15-12+2 = 5
 					// chars, "a.ico". If no "ico" follows '=' on that line, the length goes
 					// negative and the exception is swallowed, leaving _iniIconPath empty.
-					string dictIconPath = rawConfig.Substring(equalCharLoc + 1, iconSectPosEnd - equalCharLoc + 2);
-					_iniIconPath = dictIconPath;
+					_iniIconPath = rawConfig.Substring(equalCharLoc + 1, iconSectPosEnd - equalCharLoc + 2);
 				}
 			}
 			catch { } // Ignore if failed to parse config
@@ -213,20 +212,20 @@ namespace FolderColorPicker
 
 				try
 				{
-					_iconFolderSerialized = FolderIconService.LoadIcon(_iconKey.Value.Name, _iconKey.Value.Version);
+					_folderIcon = FolderIconService.LoadIcon(_iconKey.Value.Name, _iconKey.Value.Version);
 				}
-				catch { _iconFolderSerialized = null; } // A folder whose icon cannot be read is not coloured
+				catch { _folderIcon = null; } // A folder whose icon cannot be read is not coloured
 
-				if (_iconFolderSerialized != null)
+				if (_folderIcon != null)
 				{
 					// Returns null when the icon has no 256-pixel frame, and the preview then stays
 					// as it was.
-					IconFrame iconFolder = GetSmallIconFromLargestItems(_iconFolderSerialized);
+					IconFrame iconFolder = Get256PixelFrame(_folderIcon);
 					if (iconFolder == null) return;
 					_originalBitmap = iconFolder.Icon.ToBitmap();
 					ConvertTo32bppBitmap(_originalBitmap);
-					colorsPanel.OriginalFolderIconBitmap = ConvertTo24bppBitmap(_originalBitmap, 64, 64);
-					colorizedBitmap.OriginalBitmap = ConvertTo24bppBitmap(_originalBitmap, 96, 96);
+					colorsPanel.OriginalFolderIconBitmap = ResizeBitmap(_originalBitmap, 64, 64);
+					colorizedBitmap.OriginalBitmap = ResizeBitmap(_originalBitmap, 96, 96);
 				}
 			}
 		}
@@ -237,11 +236,11 @@ namespace FolderColorPicker
 			{
 				if (App.HasColor)
 				{
-					IconFile icon = _iconFolderSerialized;
+					IconFile icon = _folderIcon;
 					if (App.Color != Color.Transparent && icon != null)
 					{
 						// chose color
-						icon = GetFolderIconResourceByColor(_iconFolderSerialized, App.Color);
+						icon = GetFolderIconResourceByColor(_folderIcon, App.Color);
 						FolderIconService.SetFolderIcon(_folderPath, icon, _iconKey.Value);
 					}
 					else if (App.Color == Color.Transparent)
@@ -249,7 +248,7 @@ namespace FolderColorPicker
 						// reset/cancel
 						if (_hasCustomIcon)
 						{
-							bool restored = FolderIconService.SetFolderIcon(_folderPath, _iconKey.Value);
+							FolderIconService.SetFolderIcon(_folderPath, _iconKey.Value);
 							DesktopIniCleaner.Instance.Clean(_folderPath);
 							RemoveDesktopIni(_folderPath);
 						}
@@ -327,14 +326,13 @@ namespace FolderColorPicker
 			BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly,
 			bitmap.PixelFormat);
 			int stride = bitmapData.Stride;
-			BitmapSource bmp = BitmapSource.Create(width, height, 96, 96, ImageEffects.ToWpfPixelFormat(bitmap.PixelFormat), null, bitmapData.Scan0, stride * height, stride);
+			BitmapSource.Create(width, height, 96, 96, ImageEffects.ToWpfPixelFormat(bitmap.PixelFormat), null, bitmapData.Scan0, stride * height, stride);
 			bitmap.UnlockBits(bitmapData);
 		}
 
-		private static Bitmap ConvertTo24bppBitmap(Bitmap original, int width, int height)
+		private static Bitmap ResizeBitmap(Bitmap original, int width, int height)
 		{
-			// A new Bitmap defaults to 32bpp ARGB, so the result keeps alpha even though the
-			// method name suggests otherwise.
+			// A new Bitmap defaults to 32bpp ARGB, so the result keeps alpha.
 			Bitmap bmp = new Bitmap(width, height);
 			Graphics g = Graphics.FromImage(bmp);
 
@@ -362,7 +360,7 @@ namespace FolderColorPicker
 			{
 				const uint shcneAssocChanged = 0x08000000;
 				const uint shcnfFlush = 0x00001000;
-				int result = SHChangeNotify(unchecked((int)(shcneAssocChanged)), unchecked((int)(shcnfFlush)), IntPtr.Zero, IntPtr.Zero);
+				SHChangeNotify(unchecked((int)shcneAssocChanged), unchecked((int)shcnfFlush), IntPtr.Zero, IntPtr.Zero);
 			}
 			if (_closeAppTimer != null)
 			{
@@ -372,36 +370,36 @@ namespace FolderColorPicker
 			_closeAppOnce = false;
 		}
 
-		private IconFrame GetIconFromLargestItems(IconFile largestSizes)
+		private IconFrame Get48PixelFrame(IconFile icon)
 		{
 			IconFrame biggest = null;
-			foreach (var size in largestSizes)
+			foreach (var frame in icon)
 			{
 				// Only 48-pixel-wide frames are considered. Among them the highest colour depth
 				// wins, and null is returned if there are none.
-				if (size.Size.Width != 48) continue;
+				if (frame.Size.Width != 48) continue;
 
-				if (biggest == null || (int) size.ColorDepth > (int) biggest.ColorDepth)
+				if (biggest == null || frame.ColorDepth > biggest.ColorDepth)
 				{
-					biggest = size;
+					biggest = frame;
 				}
 			}
 
 			return biggest;
 		}
 
-		private IconFrame GetSmallIconFromLargestItems(IconFile s)
+		private IconFrame Get256PixelFrame(IconFile icon)
 		{
 			IconFrame biggest = null;
-			foreach (var size in s)
+			foreach (var frame in icon)
 			{
 				// Only 256-pixel-wide frames are considered. Among them the highest colour depth
 				// wins, and null is returned if there are none.
-				if (size.Size.Width != 256) continue;
+				if (frame.Size.Width != 256) continue;
 
-				if (biggest == null || (int) size.ColorDepth > (int) biggest.ColorDepth)
+				if (biggest == null || frame.ColorDepth > biggest.ColorDepth)
 				{
-					biggest = size;
+					biggest = frame;
 				}
 			}
 
@@ -431,13 +429,13 @@ namespace FolderColorPicker
 			}
 
 			// Each text field is URL-escaped before it is put into the Measurement Protocol event.
-			IMeasurement eventMeasurement = new EventMeasurement(Uri.EscapeDataString(_appData.ProductName), "UI",
+			IMeasurement eventMeasurement = new EventMeasurement(Uri.EscapeDataString(_appInfo.ProductName), "UI",
 				Uri.EscapeDataString("Interaction with app"), Uri.EscapeDataString($"Add color: #{color.Name}"),
-				_appData.ProductVersion);
-			bool tracked = ((App) Application.Current).TrackMeasurement(eventMeasurement);
+				_appInfo.ProductVersion);
+			((App) Application.Current).TrackMeasurement(eventMeasurement);
 		}
 
-		private void MyColorControl_ColorizingInvoked(Color value)
+		private void ColorsPanel_ColorizingInvoked(Color value)
 		{
 			// Setting the App-wide flag makes ApplyFolderColor act on every selected folder.
 			// Transparent means restoring the original icon.
@@ -480,12 +478,12 @@ namespace FolderColorPicker
 
 		private void donateLbl_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			bool linkVisited = BrowserLauncher.OpenUrl("http://vendor.example/donate");
+			BrowserLauncher.OpenUrl("http://vendor.example/donate");
 		}
 
 		private void supportLbl_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			bool linkVisited = BrowserLauncher.OpenUrl($"http://vendor.example/support/?app={(int)TweetSource.FolderColorizer}");
+			BrowserLauncher.OpenUrl($"http://vendor.example/support/?app={(int)TweetSource.FolderColorizer}");
 		}
 
 		private void BtnClose_OnClick(object sender, RoutedEventArgs e)
