@@ -24,9 +24,9 @@ namespace JobContracts
                 // when the key is absent.
                 if (regKey == null)
                 {
-                    var dratedexKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, @"SOFTWARE", true);
-                    var newDratedexKey = RegistryHelper.SafeCreateSubKey(dratedexKey, @"Dratedex\K\");
-                    dratedexKey?.Close();
+                    var softwareKey = RegistryHelper.SafeOpenSubKey(Registry.LocalMachine, @"SOFTWARE", true);
+                    var newDratedexKey = RegistryHelper.SafeCreateSubKey(softwareKey, @"Dratedex\K\");
+                    softwareKey?.Close();
                     if (newDratedexKey != null)
                     {
                         regKey = newDratedexKey;
@@ -37,7 +37,7 @@ namespace JobContracts
                     // These defaults are returned when a value is absent, and writing them back is
                     // attempted.
                     var guid = "notInitialized";
-                    var venodrId = "Dratedex";
+                    var vendorId = "Dratedex";
 
                     var guidRegObject = RegistryHelper.SafeGetValue(regKey, "GUID");
                     if (guidRegObject != null)
@@ -52,15 +52,15 @@ namespace JobContracts
                     var vendorIdRegObject = RegistryHelper.SafeGetValue(regKey, "VendorId");
                     if (vendorIdRegObject != null)
                     {
-                        venodrId = vendorIdRegObject.ToString();
+                        vendorId = vendorIdRegObject.ToString();
                     }
                     else
                     {
-                        RegistryHelper.SafeSetValue(regKey, "VendorId", venodrId);
+                        RegistryHelper.SafeSetValue(regKey, "VendorId", vendorId);
                     }
 
                     regKey.Close();
-                    return new Common.Core.Types.Tuples.Tuple<string, string>(guid, venodrId);
+                    return new Common.Core.Types.Tuples.Tuple<string, string>(guid, vendorId);
                 }
 
             }
@@ -86,8 +86,8 @@ namespace JobContracts
                 using (FileStream file = new FileStream(Path.Combine(dir.FullName, UpdateFileName), FileMode.Open, FileAccess.Read))
                 {
                     var bytes = new byte[108];
-                    int readed = file.Read(bytes, 0, bytes.Length);
-                    var strVersion = Encoding.UTF8.GetString(bytes, 0, readed);
+                    int bytesRead = file.Read(bytes, 0, bytes.Length);
+                    var strVersion = Encoding.UTF8.GetString(bytes, 0, bytesRead);
                     if (string.IsNullOrEmpty(strVersion))
                     {
                         return null;

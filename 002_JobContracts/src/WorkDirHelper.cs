@@ -16,7 +16,7 @@ namespace JobContracts
             {
                 try
                 {
-                    var dirInfo = Directory.CreateDirectory(WorkDirectoryPath);
+                    Directory.CreateDirectory(WorkDirectoryPath);
                 }
                 catch { }
             }
@@ -82,7 +82,7 @@ namespace JobContracts
 
                     if (tryCreateIfNotExists)
                     {
-                        var dirInfo = Directory.CreateDirectory(WorkDirectoryPath);
+                        Directory.CreateDirectory(WorkDirectoryPath);
                         return true;
                     }
 
