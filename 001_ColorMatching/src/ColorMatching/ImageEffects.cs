@@ -18,7 +18,7 @@ namespace ColorMatching
       IconFile icon,
       System.Drawing.Color color)
     {
-      IconFile iconSingle = new IconFile(icon.Name);
+      IconFile tinted = new IconFile(icon.Name);
       foreach (IconFrame frame in icon)
       {
         System.Drawing.Bitmap bitmap = frame.Icon.ToBitmap();
@@ -30,7 +30,7 @@ namespace ColorMatching
           {
             // A frame the icon rejects with ImageException is dropped, so the result can hold
             // fewer frames than the input.
-            IconFrame iconImage = iconSingle.Add(ImageEffects.TintBitmap(bitmap, color));
+            tinted.Add(ImageEffects.TintBitmap(bitmap, color));
           }
           catch (ImageException)
           {
@@ -38,7 +38,7 @@ namespace ColorMatching
         }
         bitmap.Dispose();
       }
-      return iconSingle;
+      return tinted;
     }
 
     /// <summary>
@@ -58,23 +58,23 @@ namespace ColorMatching
       {
         // Stride can include row padding, so the buffer covers whole rows, not just
         // Width*bytesPerPixel.
-        int num = bitmapdata.Stride * clone.Height;
-        byte[] destination = new byte[num];
-        Marshal.Copy(scan0, destination, 0, num);
+        int length = bitmapdata.Stride * clone.Height;
+        byte[] pixels = new byte[length];
+        Marshal.Copy(scan0, pixels, 0, length);
         int index = 0;
-        while (index < num)
+        while (index < length)
         {
           // Bytes are stored blue, green, red, so index+2 is red and index is blue; alpha in
           // 4-byte pixels is left as is.
           if (bytesPerPixel == 3 || bytesPerPixel == 4)
-            ImageEffects.TintPixel(ref destination[index + 2], ref destination[index + 1], ref destination[index], color);
+            ImageEffects.TintPixel(ref pixels[index + 2], ref pixels[index + 1], ref pixels[index], color);
           index += bytesPerPixel;
           // The padding after a row's last pixel is skipped, so the next row starts at a multiple
           // of Stride.
           if (index % bitmapdata.Stride > (clone.Width - 1) * bytesPerPixel)
             index += bitmapdata.Stride - index % bitmapdata.Stride;
         }
-        System.Runtime.InteropServices.Marshal.Copy(destination, 0, scan0, num);
+        Marshal.Copy(pixels, 0, scan0, length);
       }
       clone.UnlockBits(bitmapdata);
       return clone;
@@ -88,10 +88,10 @@ namespace ColorMatching
     {
       // Weights sum to 0.99, so white (255,255,255) gives 0.99 and tints to about 99% of the
       // colour, e.g. R 200 becomes 198.
-      double num = ((double) red * 0.210000 + (double) green * 0.710000 + (double) blue * 0.07) / 255.0;
-      red = (byte) (num * (double) color.R);
-      green = (byte) (num * (double) color.G);
-      blue = (byte) (num * (double) color.B);
+      double brightness = (red * 0.21 + green * 0.71 + blue * 0.07) / 255.0;
+      red = (byte) (brightness * color.R);
+      green = (byte) (brightness * color.G);
+      blue = (byte) (brightness * color.B);
     }
 
     private static void BlendPixel(
