@@ -62,9 +62,7 @@ namespace ColorMatching
 
         public string FindColorName(Color color)
         {
-            var it = FindColorName(new ColorData() { AssignedColor = color, Name = "" });
-
-            return it;
+            return FindColorName(new ColorData() { AssignedColor = color, Name = "" });
         }
 
         public string FindColorName(ColorData color)
@@ -76,25 +74,24 @@ namespace ColorMatching
                     return it.Name;
             }
 
-            var result = GetClosestColor(color);
-            var s = result.Color;
+            var nearest = GetClosestColor(color).Color;
             // Sum of signed channel differences, basis minus input. Input (200,200,200) against
             // basis (180,180,180) gives -60, below -30, so the result is "Light" plus the basis
             // name.
-            var curr = s.AssignedColor.R - color.AssignedColor.R + (s.AssignedColor.G - color.AssignedColor.G) + (s.AssignedColor.B - color.AssignedColor.B);
+            var difference = nearest.AssignedColor.R - color.AssignedColor.R + (nearest.AssignedColor.G - color.AssignedColor.G) + (nearest.AssignedColor.B - color.AssignedColor.B);
 
             // A negative sum means the input is brighter than its nearest basis color, hence the
             // "Light" prefix; a positive sum gives "Dark".
-            if (curr < MaxDarker)
+            if (difference < MaxDarker)
             {
-                return string.Format("{0} {1}", Light, s.Name);
+                return string.Format("{0} {1}", Light, nearest.Name);
             }
-            if (curr > MaxLighter)
+            if (difference > MaxLighter)
             {
-                return string.Format("{0} {1}", Dark, s.Name);
+                return string.Format("{0} {1}", Dark, nearest.Name);
             }
 
-            return s.Name;
+            return nearest.Name;
         }
 
         private NearestMatch GetClosestColor(ColorData color)
@@ -124,9 +121,9 @@ namespace ColorMatching
             return val * val;
         }
 
-        private static double ColorDistance(ColorData p, ColorData pp)
+        private static double ColorDistance(ColorData first, ColorData second)
         {
-            return Math.Sqrt(pow2(pp.AssignedColor.R - p.AssignedColor.R) + pow2(pp.AssignedColor.G - p.AssignedColor.G) + pow2(pp.AssignedColor.B - p.AssignedColor.B));
+            return Math.Sqrt(pow2(second.AssignedColor.R - first.AssignedColor.R) + pow2(second.AssignedColor.G - first.AssignedColor.G) + pow2(second.AssignedColor.B - first.AssignedColor.B));
         }
         public bool ContainsColor(ColorData colorData)
         {
